@@ -14,9 +14,17 @@ using Xunit;
 public abstract class HostTest
 {
     protected readonly string configFolder = Path.Combine(Path.GetTempPath(), "improved-physics-tests", Guid.NewGuid().ToString());
-    protected readonly GameplayScene scene;
+    protected GameplayScene scene;
 
     protected HostTest()
+    {
+        NewWorld();
+    }
+
+    /// <summary>
+    /// An empty world with the example's scene; the config folder stays.
+    /// </summary>
+    protected void NewWorld()
     {
         Engine.Reset();
         Paths.ConfigPath = configFolder;
@@ -39,5 +47,30 @@ public abstract class HostTest
         else
             Chainloader.Start(typeof(ImprovedPhysics).Assembly);
         return (ImprovedPhysics)Chainloader.PluginInfos["com.yourname.ImprovedPhysics2"].Instance;
+    }
+
+    /// <summary>
+    /// The striker's weapon hits a collider, as Unity reports it to the striking weapon. By default
+    /// it hits the other fighter's weapon 0.5 m beside that fighter's hip, 0.5 m from the hand.
+    /// </summary>
+    protected static void Strike(Fighter striker, Fighter struck, Vector3 impulse)
+    {
+        Strike(striker, struck.weapon.GetComponent<Collider>(), impulse, struck.hip.transform.position + new Vector3(0.5f, 0, 0));
+    }
+
+    protected static void Strike(Fighter striker, Collider struck, Vector3 impulse, Vector3 point)
+    {
+        striker.weapon.gameObject.SendMessage("OnCollisionEnter", new Collision(struck, impulse, point));
+    }
+
+    /// <summary>
+    /// The wrist, elbow, shoulder and scapula strengths above a hand.
+    /// </summary>
+    protected static JointStrength[] Arm(Hand hand)
+    {
+        var wrist = hand.GetComponentInParent<JointStrength>();
+        var elbow = wrist.transform.parent.GetComponent<JointStrength>();
+        var shoulder = elbow.transform.parent.GetComponent<JointStrength>();
+        return new[] { wrist, elbow, shoulder, shoulder.transform.parent.GetComponent<JointStrength>() };
     }
 }
