@@ -210,7 +210,7 @@ public class ImprovedPhysics : BaseUnityPlugin
             {
                 if (rb.gameObject.layer == LayerMask.NameToLayer("Weapons"))
                 {
-                    if (rb.GetComponent<Equipment>() != null || rb.GetComponent<Weapon>() != null)
+                    if ((rb.GetComponent<Equipment>() != null || rb.GetComponent<Weapon>() != null) && rb.GetComponent<WeaponClashScript>() == null)
                     {
                         WeaponClashScript weaponClashScript = rb.gameObject.AddComponent<WeaponClashScript>();
                     }
