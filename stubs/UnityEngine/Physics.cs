@@ -63,10 +63,6 @@ namespace UnityEngine
 
     public class PhysicsMaterial : Object
     {
-        public PhysicsMaterial()
-        {
-        }
-
         public PhysicsMaterial(string name)
         {
             this.name = name;
