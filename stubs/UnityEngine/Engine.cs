@@ -116,7 +116,6 @@ namespace UnityEngine
         {
             return layerName switch
             {
-                "Default" => 0,
                 "Weapons" => 8,
                 _ => -1
             };
