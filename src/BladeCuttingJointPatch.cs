@@ -85,6 +85,8 @@ public static class BladeCuttingJointPatch
             {
                 if (__instance.joint == null || __instance.joint.connectedBody == null)
                 {
+                    if (__instance.joint != null)
+                        Object.Destroy(__instance.joint);
                     var newJoint = __instance.weaponRigidbody.gameObject.AddComponent<ConfigurableJoint>();
                     __instance.joint = newJoint;
 

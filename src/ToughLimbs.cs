@@ -376,10 +376,12 @@ public static class BladeCuttingJointPatch
             if (rb == null)
                 return false;
             
-            // A joint is built only when none exists or it has lost its body; otherwise the
-            // existing joint is moved onto the new body.
+            // A joint is built only when none exists or it has lost its body, and a joint that
+            // lost its body is removed first; otherwise the existing joint is moved onto the new body.
             if (__instance.joint == null || __instance.joint.connectedBody == null)
             {
+                if (__instance.joint != null)
+                    UnityEngine.Object.Destroy(__instance.joint);
                 ConfigurableJoint configurableJoint =
                     __instance.weaponRigidbody.gameObject.AddComponent<ConfigurableJoint>();
 

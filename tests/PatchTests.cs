@@ -114,6 +114,11 @@ public class PatchTests : HostTest
         Cut(A, forearm.GetComponent<Collider>());
         Assert.Same(joint, Assert.Single(A.weapon.GetComponents<ConfigurableJoint>()));
         Assert.Same(forearm.GetComponent<Rigidbody>(), joint.connectedBody);
+
+        Object.Destroy(forearm.gameObject);
+        WeaponDamageableBodyPart shin = Part("shin", false, false, Vector3.zero);
+        Cut(A, shin.GetComponent<Collider>());
+        Assert.Same(shin.GetComponent<Rigidbody>(), Assert.Single(A.weapon.GetComponents<ConfigurableJoint>()).connectedBody);
     }
 
     [Fact]
