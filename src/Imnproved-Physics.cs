@@ -178,6 +178,18 @@ public class ImprovedPhysics : BaseUnityPlugin
             {
                 StopCoroutine(hipUnlockCoroutine);
                 hipUnlockCoroutine = null;
+                // The stopped poller can no longer restore a softened hip, so its saved drives are
+                // put back here.
+                foreach (var hipData in AnimatorHips.Where(h => h.wasTilted && h.hip != null && h.hip.GetComponentInParent<PlayerHealth>() != null))
+                {
+                    var joint = hipData.hip.GetComponentInParent<PlayerHealth>().playerAnimator.FighterJoints.First(f => f != null && f.jointStrength != null && f.jointStrength.jointName == "HIP").jointStrength.joint;
+                    var drive = joint.angularXDrive;
+                    drive.positionDamper = hipData.defaultDamper;
+                    drive.positionSpring = hipData.defaultSpring;
+                    joint.angularXDrive = drive;
+                    joint.angularYZDrive = drive;
+                    hipData.wasTilted = false;
+                }
             }
         }
 
