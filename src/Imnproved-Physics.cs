@@ -757,9 +757,9 @@ public class ImprovedPhysics : BaseUnityPlugin
                     float damper = fj.jointStrength.joint.angularXDrive.positionDamper;
                     float spring = fj.jointStrength.joint.angularXDrive.positionSpring;
 
-                    // When the feature is off, no ground checker is added and the list stays
-                    // empty, so nothing is tracked.
-                    if(isHipUnlock && UseRealisticHipUnlocker)
+                    // Hips are tracked even while the feature is off, so turning it on later
+                    // through Apply finds them.
+                    if(isHipUnlock)
                     {
                         CharacterGroundChecker Grounder = player.gameObject.AddComponent<CharacterGroundChecker>();
 

@@ -364,7 +364,7 @@ public class ImprovedPhysics : BaseUnityPlugin
                     float damper = fj.jointStrength.joint.angularXDrive.positionDamper;
                     float spring = fj.jointStrength.joint.angularXDrive.positionSpring;
 
-                    if (isHipUnlock && UseRealisticHipUnlocker)
+                    if (isHipUnlock)
                     {
                         CharacterGroundChecker Grounder = player.gameObject.AddComponent<CharacterGroundChecker>();
                         AnimatorHips.Add(new HipData(hipGO, damper, spring, Grounder));

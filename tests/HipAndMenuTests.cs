@@ -113,7 +113,7 @@ public class HipAndMenuTests : HostTest
     }
 
     [Fact]
-    public void SwitchesOffTrackNoHipAndResetToDefaultTurnsBothBackOn()
+    public void SwitchesOffLeaveTheHipAloneAndResetToDefaultTurnsBothBackOn()
     {
         Directory.CreateDirectory(configFolder);
         File.WriteAllText(Path.Combine(configFolder, "com.yourname.ImprovedPhysics2.cfg"), "[General]\nUseRealisticHipUnlocker = false\nUseWeaponClash = false\n");
@@ -121,7 +121,6 @@ public class HipAndMenuTests : HostTest
         Tilt(B, 30);
         Engine.Step(0.3f);
         Assert.Equal(recorded, HipDrives(B));
-        Assert.Null(B.health.GetComponent<CharacterGroundChecker>());
         Assert.Empty(Resources.FindObjectsOfTypeAll<WeaponClashScript>());
 
         InputAction.Press("<Keyboard>/f8");
@@ -131,8 +130,7 @@ public class HipAndMenuTests : HostTest
         Assert.Contains("UseWeaponClash = true", ConfigText);
         Assert.All(scene.fighters, f => Assert.Single(f.weapon.GetComponents<WeaponClashScript>()));
 
-        SceneManager.LoadScene("Arena");
-        Engine.Step(2.1f);
+        Engine.Step(0.3f);
         Assert.Equal(loose, HipDrives(B));
     }
 }
