@@ -500,8 +500,10 @@ public class ImprovedPhysics : BaseUnityPlugin
         if (footRb.GetComponent<RigidbodyAutoConfig>() == null)
             footRb.gameObject.AddComponent<RigidbodyAutoConfig>();
 
-        // The joint is added to the knee and connected to the foot, so the knee owns the link.
-        FixedJoint fj = kneeRb.gameObject.AddComponent<FixedJoint>();
+        // The joint is added to the knee once and connected to the foot, so the knee owns the link.
+        FixedJoint fj = kneeRb.GetComponent<FixedJoint>();
+        if (fj == null)
+            fj = kneeRb.gameObject.AddComponent<FixedJoint>();
         fj.connectedBody = footRb;
 
         Debug.Log("FootBallMesh attached to " + kneeRb.name + " with FixedJoint.");
