@@ -102,8 +102,8 @@ public class WeaponClashScript : MonoBehaviour
 
             float totalDistance = distanceA + distanceB + 0.001f;
 
-            float impactFactorA = distanceB;
-            float impactFactorB = distanceA;
+            float impactFactorA = distanceB / totalDistance;
+            float impactFactorB = distanceA / totalDistance;
 
             float distanceBetween = Vector3.Distance(handA.transform.position, handB.transform.position);
             float twoHandFactor = Mathf.Clamp01((0.1f + distanceBetween) / 1f);

@@ -186,9 +186,9 @@ public class WeaponClashScript : MonoBehaviour
             Debug.Log($"{name}(mace) hit to {otherRB.name}");
         }
         
-        // With two hands, each gets the other hand's distance as its weight, so the hand nearer
-        // the hit takes more. A narrow grip scales the total by up to 1.9, and a grip 0.9 apart or
-        // wider by 1.
+        // With two hands, each gets the other hand's share of the two distances as its weight, so
+        // the hand nearer the hit takes more. A narrow grip scales the total by up to 1.9, and a
+        // grip 0.9 apart or wider by 1.
         if (hands.Count == 2)
         {
             //Support situation 
@@ -200,12 +200,13 @@ public class WeaponClashScript : MonoBehaviour
             
             float totalDistance = distance1 + distance2 + 0.001f;
             
-            float h1 = distance2;
-            float h2 = distance1;
+            float h1 = distance2 / totalDistance;
+            float h2 = distance1 / totalDistance;
             
             float gDis = Vector3.Distance(hand1.transform.position, hand2.transform.position);
             // Example: hands 0.4 apart give 0.5, so totalAmp is 1.5 × force. With force 20, d1 =
-            // 0.2 and d2 = 0.6, hand1 gets 30 × 0.6 / 2 = 9 and hand2 gets 30 × 0.2 / 2 = 3.
+            // 0.2 and d2 = 0.6, hand1 gets 30 × 0.75 / 2 = 11.25 and hand2 gets 30 × 0.25 / 2 =
+            // 3.75.
             float fGripWidth = Mathf.Clamp01((0.1f + gDis) / 1f);
             float totalAmp = impulseForce * (2f - fGripWidth);
             

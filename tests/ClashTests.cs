@@ -75,8 +75,8 @@ public class ClashTests : HostTest
         B.weapon.grabbingHands.Add(B.hands[1]);
         Strike(A, B, hit);
 
-        Assert.Equal(74.2f, Arm(B.hands[0])[0].currentPercent, 1);
-        Assert.Equal(88.5f, Arm(B.hands[1])[0].currentPercent, 1);
+        Assert.Equal(84.1f, Arm(B.hands[0])[0].currentPercent, 1);
+        Assert.Equal(92.9f, Arm(B.hands[1])[0].currentPercent, 1);
     }
 
     [Fact]
