@@ -76,7 +76,7 @@ public class WeaponClashScript : MonoBehaviour
                     applyStagger(grabbingHands, impulse, otherRB, averagePoint, collision);
             }
 
-            if (equipment != null)
+            else if (equipment != null)
             {
                 List<Hand> grabbingHands = equipment.GetGrabbingHands();
                 if (grabbingHands != null && grabbingHands.Count > 0)

@@ -151,7 +151,8 @@ public class WeaponClashScript : MonoBehaviour
         float forceMagnitude = collision.impulse.magnitude * forceMultiplier;
         forceMagnitude = Mathf.Min(forceMagnitude, maxImpulse);
             
-        // Each component found on the struck body staggers its own grabbing hands.
+        // A Weapon is also an Equipment, so the Equipment's hands are staggered only when the
+        // struck body has no Weapon; otherwise the same hands would be staggered twice.
         var weapon = otherRB.GetComponent<Weapon>();
         var other  = otherRB.GetComponent<Equipment>();
         
@@ -161,7 +162,7 @@ public class WeaponClashScript : MonoBehaviour
             if (hands != null && hands.Count > 0) applyStagger(hands, forceMagnitude, otherRB, hitPoint, collision);
         }
             
-        if (other != null)
+        else if (other != null)
         {
             var hands = other.GetGrabbingHands();
             if (hands != null && hands.Count > 0)  applyStagger(hands, forceMagnitude, otherRB, hitPoint, collision);

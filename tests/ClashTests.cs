@@ -14,9 +14,11 @@ public class ClashTests : HostTest
         Load();
         Engine.Step(2.1f);
         Strike(A, B, hit);
+        Strike(B, A, hit);
 
         JointStrength[] arm = Arm(B.hands[0]);
-        Assert.Equal(new[] { 76.9, 53.8, 76.9, 88.5 }, arm.Select(j => System.Math.Round(j.currentPercent, 1)));
+        foreach (Hand hand in new[] { B.hands[0], A.hands[0] })
+            Assert.Equal(new[] { 76.9, 53.8, 76.9, 88.5 }, Arm(hand).Select(j => System.Math.Round(j.currentPercent, 1)));
         JointStrength[] legs = B.hip.GetComponents<JointStrength>().Skip(2)
             .Concat(B.knees.Select(k => k.GetComponent<JointStrength>())).ToArray();
         Assert.All(legs, j => Assert.Equal(96f, j.currentPercent, 3));
