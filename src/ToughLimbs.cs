@@ -376,8 +376,9 @@ public static class BladeCuttingJointPatch
             if (rb == null)
                 return false;
             
-            // A joint is built only when none exists or it has lost its body, and a joint that
-            // lost its body is removed first; otherwise the existing joint is moved onto the new body.
+            // A joint is built only when none exists or it has lost its body, and one that lost
+            // its body is removed first so it no longer pins the weapon to the world; otherwise
+            // the existing joint is moved onto the new body.
             if (__instance.joint == null || __instance.joint.connectedBody == null)
             {
                 if (__instance.joint != null)
