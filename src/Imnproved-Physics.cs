@@ -130,7 +130,7 @@ public class ImprovedPhysics : BaseUnityPlugin
         UseWeaponClashScript = configUseWeaponClash.Value;
 
         ApplyHipUnlockSetting();
-        EnabeleOrDisableWeaponClashScript(UseWeaponClashScript);
+        EnableOrDisableWeaponClashScript(UseWeaponClashScript);
     }
 
     /// <summary>
@@ -147,7 +147,7 @@ public class ImprovedPhysics : BaseUnityPlugin
         Logger.LogInfo($"Config saved: UseRealisticHipUnlocker = {UseRealisticHipUnlocker}");
 
         ApplyHipUnlockSetting();
-        EnabeleOrDisableWeaponClashScript(UseWeaponClashScript);
+        EnableOrDisableWeaponClashScript(UseWeaponClashScript);
     }
 
     /// <summary>
@@ -199,7 +199,7 @@ public class ImprovedPhysics : BaseUnityPlugin
     /// Turning the feature off destroys every WeaponClashScript that Resources can find. Turning it
     /// on adds one to each rigidbody on the Weapons layer that carries Equipment or Weapon.
     /// </summary>
-    private void EnabeleOrDisableWeaponClashScript(bool enableWeaponClashScript)
+    private void EnableOrDisableWeaponClashScript(bool enableWeaponClashScript)
     {
         if (!enableWeaponClashScript)
         {
@@ -241,8 +241,8 @@ public class ImprovedPhysics : BaseUnityPlugin
         Logger.LogInfo($"[FeelThePunch] OnSceneLoaded: {scene.name}, mode={mode}, time={Time.realtimeSinceStartup}");
         // A case-sensitive substring match: a scene named for example "MainMenu" contains "Menu"
         // and skips all setup.
-        string[] fuck = { "Menu", "Setting", "Preview", "Lobby", "List", "Select", "Option" };
-        if (fuck.Any(scene.name.Contains))
+        string[] scenesToSkip = { "Menu", "Setting", "Preview", "Lobby", "List", "Select", "Option" };
+        if (scenesToSkip.Any(scene.name.Contains))
         {
              Debug.Log($"dont apply sceneLoaded functions; {scene.name}");
         }
@@ -393,7 +393,7 @@ public class ImprovedPhysics : BaseUnityPlugin
         }
         // Runs again after the scan, so the clash setting also applies to weapons found at this
         // point.
-        EnabeleOrDisableWeaponClashScript(UseWeaponClashScript);
+        EnableOrDisableWeaponClashScript(UseWeaponClashScript);
 
         var armours = Resources.FindObjectsOfTypeAll<Armour>();
         foreach(var armour in armours)

@@ -105,7 +105,7 @@ public class ImprovedPhysics : BaseUnityPlugin
        
         UseWeaponClashScript = configUseWeaponClash.Value;
         ApplyHipUnlockSetting();
-        EnabeleOrDisableWeaponClashScript(UseWeaponClashScript);
+        EnableOrDisableWeaponClashScript(UseWeaponClashScript);
     }
 
     private void SaveConfig()
@@ -119,7 +119,7 @@ public class ImprovedPhysics : BaseUnityPlugin
 
         // Apply to running instance:
         ApplyHipUnlockSetting();
-        EnabeleOrDisableWeaponClashScript(UseWeaponClashScript);
+        EnableOrDisableWeaponClashScript(UseWeaponClashScript);
     }
 
     private void ApplyHipUnlockSetting()
@@ -163,7 +163,7 @@ public class ImprovedPhysics : BaseUnityPlugin
             }
         }
     }
-    private void EnabeleOrDisableWeaponClashScript(bool enableWeaponClashScript)
+    private void EnableOrDisableWeaponClashScript(bool enableWeaponClashScript)
     {
         if(!enableWeaponClashScript)
         {
@@ -318,7 +318,7 @@ public class ImprovedPhysics : BaseUnityPlugin
                 }
             }
         }
-        EnabeleOrDisableWeaponClashScript(UseWeaponClashScript);
+        EnableOrDisableWeaponClashScript(UseWeaponClashScript);
         Debug.Log("Improved Physics!");
         Debug.Log("Improved Physics!");
         Debug.Log("Improved Physics!");
