@@ -32,13 +32,13 @@ public static class BladeCuttingJointPatch
         IWeaponDamageable component = collision.transform.GetComponent<IWeaponDamageable>();
 
         // Fallback to parent
-        if ((object)component == null && collision.transform.parent != null)
+        if (component == null && collision.transform.parent != null)
         {
             component = collision.transform.parent.GetComponent<IWeaponDamageable>();
             gameObject = collision.transform.parent.gameObject;
         }
 
-        if ((object)component != null)
+        if (component != null)
         {
             if (component.IsOrgan())
             {
@@ -61,7 +61,6 @@ public static class BladeCuttingJointPatch
             __instance.bladePenetrating = true;
             __instance.colliderTagName = collision.gameObject.tag;
 
-            var getComps = collision.GetComponents<Collider>();
             addPenetratingMethod.Invoke(__instance, new object[] {
                 gameObject, collision, iBlade,
                 component.bladePaintables,

@@ -224,7 +224,7 @@ public class ImprovedPhysics : BaseUnityPlugin
                 {
                     if ((rb.GetComponent<Equipment>() != null || rb.GetComponent<Weapon>() != null) && rb.GetComponent<WeaponClashScript>() == null)
                     {
-                        WeaponClashScript weaponClashScript = rb.gameObject.AddComponent<WeaponClashScript>();
+                        rb.gameObject.AddComponent<WeaponClashScript>();
                     }
                 }
             }

@@ -307,13 +307,11 @@ public static class BladeCuttingJointPatch
 
         // The damageable may sit on the collider or on its parent; objectRoot follows whichever
         // one supplied it.
-        var damageableComponent =
-            collision.transform.GetComponent(typeof(IWeaponDamageable)) as IWeaponDamageable;
+        var damageableComponent = collision.transform.GetComponent<IWeaponDamageable>();
 
         if (damageableComponent == null && collision.transform.parent != null)
         {
-            damageableComponent =
-                collision.transform.parent.GetComponent(typeof(IWeaponDamageable)) as IWeaponDamageable;
+            damageableComponent = collision.transform.parent.GetComponent<IWeaponDamageable>();
             objectRoot = collision.transform.parent.gameObject;
         }
 
@@ -345,7 +343,6 @@ public static class BladeCuttingJointPatch
             // when local joint logic is off.
             __instance.bladePenetrating = true;
             __instance.colliderTagName = collision.gameObject.tag;
-            collision.GetComponents<Collider>();
             
             addPenetratingMethod.Invoke(
                 __instance,
@@ -453,8 +450,7 @@ public static class BladeCuttingJointPatch
         {
             // A struck object that is not damageable can still be cut when it or its parent has a
             // CuttableObject; it then penetrates with no paintables or cuttable parts.
-            CuttableObject cuttableObject =
-                collision.transform.GetComponent(typeof(CuttableObject)) as CuttableObject;
+            CuttableObject cuttableObject = collision.transform.GetComponent<CuttableObject>();
 
             if (cuttableObject == null)
             {

@@ -77,7 +77,7 @@ public class WeaponClashScript : MonoBehaviour
         }
         else
         {
-            bluntDamageType = ((Equipment)GetComponent<Equipment>()).bluntDamageDealer.bluntDamageType;
+            bluntDamageType = GetComponent<Equipment>().bluntDamageDealer.bluntDamageType;
         }
         
         Debug.Log($"type set: {name}, {bluntDamageType}");
@@ -204,12 +204,12 @@ public class WeaponClashScript : MonoBehaviour
             float h1 = distance2 / totalDistance;
             float h2 = distance1 / totalDistance;
             
-            float gDis = Vector3.Distance(hand1.transform.position, hand2.transform.position);
+            float distanceBetween = Vector3.Distance(hand1.transform.position, hand2.transform.position);
             // Example: hands 0.4 apart give 0.5, so totalAmp is 1.5 × force. With force 20, d1 =
             // 0.2 and d2 = 0.6, hand1 gets 30 × 0.75 / 2 = 11.25 and hand2 gets 30 × 0.25 / 2 =
             // 3.75.
-            float fGripWidth = Mathf.Clamp01((0.1f + gDis) / 1f);
-            float totalAmp = impulseForce * (2f - fGripWidth);
+            float twoHandFactor = Mathf.Clamp01((0.1f + distanceBetween) / 1f);
+            float totalAmp = impulseForce * (2f - twoHandFactor);
             
             ApplyStaggerToHand(hand1, (totalAmp * h1 / 2), otherRB, hitPoint);
             ApplyStaggerToHand(hand2, (totalAmp * h2 / 2), otherRB, hitPoint);
@@ -251,7 +251,7 @@ public class WeaponClashScript : MonoBehaviour
     /// </summary>
     private void ApplyStaggerToHip(Transform hip, float hipTorque)
     {
-        float force = (float) Mathf.Clamp((hipTorque * 0.6f), 10, 150f);
+        float force = Mathf.Clamp(hipTorque * 0.6f, 10, 150f);
         float legForce = force * 0.4f;
 
         // Hip JointStrength and ConfigurableJoint components at index 2 are the left leg and index
@@ -271,7 +271,7 @@ public class WeaponClashScript : MonoBehaviour
         kneeRightStrength.currentPercent -= legForce;
         kneeRightStrength.updateStrengthPercent = true;
 
-        float aimTime = Mathf.Min((float)hipTorque/300, .7f);
+        float aimTime = Mathf.Min(hipTorque/300, .7f);
       
         StartCoroutine(RestoreHipAfterImpact(hipJointLeftStrength, kneeLeftStrength, hipJointRightStrength, kneeRightStrength, aimTime, force, legForce));
     }
