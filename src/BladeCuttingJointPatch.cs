@@ -28,31 +28,31 @@ public static class BladeCuttingJointPatch
         // Set private field: forceNotAsleepThisFrame = true
         forceNotAsleepField.SetValue(__instance, true);
 
-        GameObject gameObject = collision.gameObject;
-        IWeaponDamageable component = collision.transform.GetComponent<IWeaponDamageable>();
+        GameObject objectRoot = collision.gameObject;
+        IWeaponDamageable damageableComponent = collision.transform.GetComponent<IWeaponDamageable>();
 
         // Fallback to parent
-        if (component == null && collision.transform.parent != null)
+        if (damageableComponent == null && collision.transform.parent != null)
         {
-            component = collision.transform.parent.GetComponent<IWeaponDamageable>();
-            gameObject = collision.transform.parent.gameObject;
+            damageableComponent = collision.transform.parent.GetComponent<IWeaponDamageable>();
+            objectRoot = collision.transform.parent.gameObject;
         }
 
-        if (component != null)
+        if (damageableComponent != null)
         {
-            if (component.IsOrgan())
+            if (damageableComponent.IsOrgan())
             {
                 if (__instance.disableLocalLogic)
                     return false;
 
-                if (component.IsBone())
+                if (damageableComponent.IsBone())
                 {
-                    if (__instance.CheckBoneBreak(component, collision))
-                        component.Destory();
+                    if (__instance.CheckBoneBreak(damageableComponent, collision))
+                        damageableComponent.Destory();
                 }
                 else
                 {
-                    component.Destory();
+                    damageableComponent.Destory();
                 }
 
                 return false;
@@ -62,9 +62,9 @@ public static class BladeCuttingJointPatch
             __instance.colliderTagName = collision.gameObject.tag;
 
             addPenetratingMethod.Invoke(__instance, new object[] {
-                gameObject, collision, iBlade,
-                component.bladePaintables,
-                component.GetCuttableGameObjects()
+                objectRoot, collision, iBlade,
+                damageableComponent.bladePaintables,
+                damageableComponent.GetCuttableGameObjects()
             });
 
             if (__instance.disableLocalLogic)

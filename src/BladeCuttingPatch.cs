@@ -16,22 +16,22 @@ public static class BladeCuttingPatch
             __result = false;
             return false;
         }
-        Vector3 A = collision.ClosestPoint(__instance.gameObject.transform.position);
-        Vector3 b = __instance.bladeTriggerCollider.ClosestPoint(collision.attachedRigidbody.transform.position);
-        Vector3 a = (A + b) / 2f;
+        Vector3 closestEnemyPoint = collision.ClosestPoint(__instance.gameObject.transform.position);
+        Vector3 closestBladePoint = __instance.bladeTriggerCollider.ClosestPoint(collision.attachedRigidbody.transform.position);
+        Vector3 hitPoint = (closestEnemyPoint + closestBladePoint) / 2f;
         if (collisionMagnitude < 0f)
         {
-            Vector3 pointVelocity = collision.attachedRigidbody.GetPointVelocity(a);
-            Vector3 pointVelocity2 = __instance.weaponRigidbody.GetPointVelocity(a);
-            Vector3 vector = pointVelocity - pointVelocity2;
-            float sqrMagnitude = vector.sqrMagnitude;
-            Vector3 normalized = __instance.bladeTriggerCollider.transform.up.normalized;
-            float num = Vector3.Dot(vector, normalized);
-            float num2 = Mathf.Abs(num) * 1f;
-            collisionMagnitude = sqrMagnitude + num2;
+            Vector3 velocity = collision.attachedRigidbody.GetPointVelocity(hitPoint);
+            Vector3 velBlade = __instance.weaponRigidbody.GetPointVelocity(hitPoint);
+            Vector3 relative = velocity - velBlade;
+            float sqrMagnitude = relative.sqrMagnitude;
+            Vector3 up = __instance.bladeTriggerCollider.transform.up.normalized;
+            float dot = Vector3.Dot(relative, up);
+            float penetrationSpeed = Mathf.Abs(dot) * 1f;
+            collisionMagnitude = sqrMagnitude + penetrationSpeed;
         }
-        float num3 = (!__instance.IsStabbing(collision)) ? collisionMagnitude * __instance.slashBoneMultiplier : collisionMagnitude * __instance.stabBoneMultiplier;
-        if (num3 > 9f)
+        float boneSpeed = (!__instance.IsStabbing(collision)) ? collisionMagnitude * __instance.slashBoneMultiplier : collisionMagnitude * __instance.stabBoneMultiplier;
+        if (boneSpeed > 9f)
         {
             __result = true;
             return false;

@@ -17,48 +17,48 @@ public static class PlayerJointHelpersPatch
             return false;
         }
 
-        float num = 100f;
+        float maxForce = 100f;
         switch (jointType)
         {
             case JointType.Root:
-                num = 2500f;
+                maxForce = 2500f;
                 break;
             case JointType.LeftPelvis:
             case JointType.RightPelvis:
-                num = 1500*SpineStrengthMultiplier;
+                maxForce = 1500*SpineStrengthMultiplier;
                 break;
             case JointType.LeftKnee:
             case JointType.RightKnee:
-                num = 1500*SpineStrengthMultiplier;
+                maxForce = 1500*SpineStrengthMultiplier;
                 break;
             case JointType.Skull:
-                num = 150f;
+                maxForce = 150f;
                 break;
             case JointType.LeftShoulder:
-                num = 1400 * LimbStrengthMultiplier;
+                maxForce = 1400 * LimbStrengthMultiplier;
                 break;
             case JointType.RightShoulder:
-                num = 1400 * LimbStrengthMultiplier;
+                maxForce = 1400 * LimbStrengthMultiplier;
                 break;
             case JointType.LeftElbow:
             case JointType.RightElbow:
-                num = 800 * LimbStrengthMultiplier;
+                maxForce = 800 * LimbStrengthMultiplier;
                 break;
             case JointType.LeftWrist:
             case JointType.RightWrist:
-                num = 646 * LimbStrengthMultiplier;
+                maxForce = 646 * LimbStrengthMultiplier;
                 break;
             case JointType.LeftHip:
             case JointType.RightHip:
-                num = 476 * LimbStrengthMultiplier;
+                maxForce = 476 * LimbStrengthMultiplier;
                 break;
             case JointType.LeftAnkle:
             case JointType.RightAnkle:
-                num = 300 * LimbStrengthMultiplier;
+                maxForce = 300 * LimbStrengthMultiplier;
                 break;
         }
 
-        __result = num;
+        __result = maxForce;
         return false;
     }
 
@@ -73,45 +73,45 @@ public static class PlayerJointHelpersPatch
             __result = PlayerHelpers.PlayerJointHelpers.GetMaxJointSpringForJointTypeLegacy(jointType);
             return false;
         }
-        float num = 100f;
+        float maxSpring = 100f;
         switch (jointType)
         {
             case JointType.Root:
-                num = 10000f;
+                maxSpring = 10000f;
                 break;
             case JointType.LeftPelvis:
             case JointType.RightPelvis:
             case JointType.LeftKnee:
             case JointType.RightKnee:
-                num = 10000f* SpineStrengthMultiplier;
+                maxSpring = 10000f* SpineStrengthMultiplier;
                 break;
             case JointType.Skull:
-                num = 1000f;
+                maxSpring = 1000f;
                 break;
             case JointType.LeftShoulder:
             case JointType.RightShoulder:
-                num = 7000f* LimbStrengthMultiplier;
+                maxSpring = 7000f* LimbStrengthMultiplier;
                 break;
             case JointType.LeftElbow:
             case JointType.RightElbow:
-                num = 4000f * LimbStrengthMultiplier;
+                maxSpring = 4000f * LimbStrengthMultiplier;
                 break;
             case JointType.LeftWrist:
             case JointType.RightWrist:
-                num = 1700f* LimbStrengthMultiplier;
+                maxSpring = 1700f* LimbStrengthMultiplier;
                 break;
             case JointType.LeftHip:
             case JointType.RightHip:
-                num = 1700f * LimbStrengthMultiplier;
+                maxSpring = 1700f * LimbStrengthMultiplier;
                 break;
             case JointType.LeftAnkle:
             case JointType.RightAnkle:
-                num = 1000f* LimbStrengthMultiplier;
+                maxSpring = 1000f* LimbStrengthMultiplier;
                 break;
         }
 
 
-        __result = num;
+        __result = maxSpring;
         return false;
     }
 }

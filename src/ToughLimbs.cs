@@ -30,9 +30,9 @@ public static class PlayerJointHelpersPatch
     [HarmonyPrefix]
     public static bool GetMaxForceForJointType_Prefix(MoveClasses.JointType jointType, bool legacy, ref float __result)
     {
-        // Despite its name, leftWrist scales the shoulders, scapulae and legs, and holdWeapon
-        // scales the elbows and wrists.
-        float leftWrist = 0.4f;
+        // limbStrengthMultiplier scales the shoulders, scapulae and legs, and holdWeapon scales the
+        // elbows and wrists.
+        float limbStrengthMultiplier = 0.4f;
         float holdWeapon = 0.5f;
 
         if (legacy)
@@ -42,48 +42,48 @@ public static class PlayerJointHelpersPatch
         }
 
         // Any joint type without a case keeps this default of 100.
-        float num = 100f;
+        float maxForce = 100f;
         switch (jointType)
         {
             case MoveClasses.JointType.Center:
-                num = 2500f;
+                maxForce = 2500f;
                 break;
             case MoveClasses.JointType.LeftElbow:
             case MoveClasses.JointType.RightElbow:
-                num = 1500f * holdWeapon;
+                maxForce = 1500f * holdWeapon;
                 break;
             case MoveClasses.JointType.LeftWrist:
             case MoveClasses.JointType.RightWrist:
-                num = 1500f * holdWeapon;
+                maxForce = 1500f * holdWeapon;
                 break;
             case MoveClasses.JointType.HipJoint:
-                num = 150f;
+                maxForce = 150f;
                 break;
             case MoveClasses.JointType.LeftShoulder:
-                num = 1400f * leftWrist;
+                maxForce = 1400f * limbStrengthMultiplier;
                 break;
             case MoveClasses.JointType.RightShoulder:
-                num = 1400f * leftWrist;
+                maxForce = 1400f * limbStrengthMultiplier;
                 break;
             case MoveClasses.JointType.LeftScapula:
             case MoveClasses.JointType.RightScapula:
-                num = 800f * leftWrist;
+                maxForce = 800f * limbStrengthMultiplier;
                 break;
             case MoveClasses.JointType.UpperLeftLeg:
             case MoveClasses.JointType.UpperRightLeg:
-                num = 646f * leftWrist;
+                maxForce = 646f * limbStrengthMultiplier;
                 break;
             case MoveClasses.JointType.LowerLeftLeg:
             case MoveClasses.JointType.LowerRightLeg:
-                num = 476f * leftWrist;
+                maxForce = 476f * limbStrengthMultiplier;
                 break;
             case MoveClasses.JointType.LeftAnkle:
             case MoveClasses.JointType.RightAnkle:
-                num = 300f * leftWrist;
+                maxForce = 300f * limbStrengthMultiplier;
                 break;
         }
 
-        __result = num;
+        __result = maxForce;
         return false;
     }
 
@@ -97,7 +97,7 @@ public static class PlayerJointHelpersPatch
     public static bool GetMaxJointSpringForJointType_Prefix(MoveClasses.JointType jointType, bool legacy, ref float __result)
     {
 
-        float leftWrist = 1.4f;
+        float limbStrengthMultiplier = 1.4f;
         float holdWeapon = 1.4f;
         
         if (legacy)
@@ -106,44 +106,44 @@ public static class PlayerJointHelpersPatch
             return false;
         }
 
-        float num = 100f;
+        float maxSpring = 100f;
         switch (jointType)
         {
             case MoveClasses.JointType.Center:
-                num = 10000f;
+                maxSpring = 10000f;
                 break;
             case MoveClasses.JointType.LeftElbow:
             case MoveClasses.JointType.RightElbow:
             case MoveClasses.JointType.LeftWrist:
             case MoveClasses.JointType.RightWrist:
-                num = 10000f * holdWeapon;
+                maxSpring = 10000f * holdWeapon;
                 break;
             case MoveClasses.JointType.HipJoint:
-                num = 1000f;
+                maxSpring = 1000f;
                 break;
             case MoveClasses.JointType.LeftShoulder:
             case MoveClasses.JointType.RightShoulder:
-                num = 7000f  * leftWrist;
+                maxSpring = 7000f  * limbStrengthMultiplier;
                 break;
             case MoveClasses.JointType.LeftScapula:
             case MoveClasses.JointType.RightScapula:
-                num = 4000f * leftWrist;
+                maxSpring = 4000f * limbStrengthMultiplier;
                 break;
             case MoveClasses.JointType.UpperLeftLeg:
             case MoveClasses.JointType.UpperRightLeg:
-                num = 1700f * leftWrist;
+                maxSpring = 1700f * limbStrengthMultiplier;
                 break;
             case MoveClasses.JointType.LowerLeftLeg:
             case MoveClasses.JointType.LowerRightLeg:
-                num = 1700f * leftWrist;
+                maxSpring = 1700f * limbStrengthMultiplier;
                 break;
             case MoveClasses.JointType.LeftAnkle:
             case MoveClasses.JointType.RightAnkle:
-                num = 1000f * leftWrist;
+                maxSpring = 1000f * limbStrengthMultiplier;
                 break;
         }
 
-        __result = num;
+        __result = maxSpring;
         return false;
     }
     
