@@ -216,9 +216,9 @@ public class ImprovedPhysics : BaseUnityPlugin
         else
         {
             
-            Rigidbody[] weaponRigidBodies = Resources.FindObjectsOfTypeAll<Rigidbody>();
+            Rigidbody[] rigidbodies = Resources.FindObjectsOfTypeAll<Rigidbody>();
 
-            foreach (var rb in weaponRigidBodies)
+            foreach (var rb in rigidbodies)
             {
                 if (rb.gameObject.layer == LayerMask.NameToLayer("Weapons"))
                 {

@@ -154,7 +154,7 @@ public static class PlayerJointHelpersPatch
     /// </summary>
     [HarmonyPatch("GetDamperMultiplierForJointType")]
     [HarmonyPrefix]
-    public static bool GetDamperMultiplierForJointType(
+    public static bool GetDamperMultiplierForJointType_Prefix(
     MoveClasses.JointType jointType,
     bool legacy,
     ref float __result)
